@@ -20,4 +20,13 @@ namespace CalneTo.GSV4
         public const int ACCELERATION_VALUE_0_G = 43066;
         public const int ACCELERATION_VALUE_1_G = 48059;
     }
+
+    /// <summary>
+    /// Indexes of the acceleration sensors in GSV4MeasResult.RawValues.
+    /// </summary>
+    public enum RawDataIndexes
+    {
+        eHorizontalSensor = GSV4MeasResult.HORIZONTAL_ACCELERATION_CHANNEL_INDEX,
+        eVerticalSensor = GSV4MeasResult.VERTICAL_ACCELERATION_CHANNEL_INDEX
+    }
 }

@@ -44,7 +44,7 @@ namespace CalneTo.GSV4
                         overDegeTan = NormalizedHorizontalValue / NormalizedVerticalValue;
                         resultInRad = Math.Atan(overDegeTan);
                     }
-                    else if (NormalizedHorizontalValue == 0)
+                    else if (NormalizedVerticalValue == 0)
                     {
                         resultInRad = Math.PI / 2;
                     }
