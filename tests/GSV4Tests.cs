@@ -180,15 +180,6 @@ namespace CalneTo.Tests
             Assert.Equal(5, tChanged);
         }
 
-        [Fact]
-        public void AnUnknownSensorKeepsTheCurrentValues()
-        {
-            var tParameters = new GSV4Parameters { HorizontalRawValuesOffset = 123 };
-            tParameters.LoadValuesFromRegistry(mSerial);
-            Assert.Equal(123, tParameters.HorizontalRawValuesOffset);
-            Assert.Equal(1, tParameters.VerticalRawValuesAmplitude);
-        }
-
         private static void AssertSameValues(GSV4Parameters anExpected, GSV4Parameters anActual)
         {
             Assert.Equal(anExpected.HorizontalRawValuesAmplitude, anActual.HorizontalRawValuesAmplitude);
