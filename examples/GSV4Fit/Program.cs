@@ -16,7 +16,11 @@ namespace CalneTo.Examples
         {
             var tFile = new TmsFile();
             tFile.OpenFile(args[0]);
-            tFile.GotoSubNode("/ROOT");
+            // The cursor starts on the first node, which may be an XML declaration or comment.
+            while (tFile.NodeName != "ROOT")
+            {
+                tFile.GotoNextSibling();
+            }
             var tResults = new List<GSV4MeasResult>();
             for (int tIndex = 0; tIndex < tFile.SubNodeCount("Result"); tIndex++)
             {
