@@ -27,6 +27,7 @@ typedef struct
     int nVars;
     char *varNames[MAX_VARS];
     double varValues[MAX_VARS];
+    int yVar;
     int nParams;
     int paramVars[MAX_VARS];
     int maxIterations;
@@ -64,8 +65,7 @@ static double Model(Fit *fit, double x)
     int nResults = 0;
     fit->xValue = x;
     double *results = mupEvalMulti(fit->parser, &nResults);
-    int y = VarIndex(fit, "y", 0);
-    return y >= 0 ? fit->varValues[y] : nResults > 0 ? results[nResults - 1] : 0;
+    return fit->yVar >= 0 ? fit->varValues[fit->yVar] : nResults > 0 ? results[nResults - 1] : 0;
 }
 
 static int Residuals(const gsl_vector *params, void *data, gsl_vector *residuals)
@@ -124,6 +124,7 @@ int EoFitEqCreate(const char *equation, const double *x, const double *y, int co
     mupSetVarFactory(fit->parser, NewVar, fit);
     mupSetExpr(fit->parser, expression);
     free(expression);
+    fit->yVar = -1;
     Model(fit, fit->x[0]);
     if (mupError(fit->parser))
     {
@@ -131,6 +132,8 @@ int EoFitEqCreate(const char *equation, const double *x, const double *y, int co
         Release(fit);
         return -1;
     }
+    /* The parse above made a variable of each name the equation assigns, y among them. */
+    fit->yVar = VarIndex(fit, "y", 0);
     fits[slot] = fit;
     return slot + 1;
 }
