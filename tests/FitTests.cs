@@ -28,6 +28,8 @@ namespace CalneTo.Tests
             Assert.Equal(-1, tFitter.GetFittedParamValue("P0"), 6);
             Assert.Equal(2.5, tFitter.GetFittedParamValue("P1"), 6);
             Assert.Equal(0, tFitter.GetFittedParamValue("P2"));
+            tFitter.YValues = new[] { 1.0, 2, 3, 4, 5 };
+            Assert.Equal(1, tFitter.GetFittedParamValue("P1"), 6);
         }
 
         [Fact]

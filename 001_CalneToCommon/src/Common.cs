@@ -786,7 +786,7 @@ namespace CalneTo.Common
 
     /// <summary>
     /// Wraps the native eofit fitter. The fit runs lazily on the first GetFittedParamValue call
-    /// after the equation or the initial values change.
+    /// after the values, the equation or the initial values change.
     /// </summary>
     public class LeastSquareFitter
     {
@@ -797,12 +797,12 @@ namespace CalneTo.Common
         public double[] XValues
         {
             get { return mXValues; }
-            set { mXValues = value; }
+            set { mXValues = value; mFitDone = false; }
         }
         public double[] YValues
         {
             get { return mYValues; }
-            set { mYValues = value; }
+            set { mYValues = value; mFitDone = false; }
         }
         #endregion
         #endregion
