@@ -1006,6 +1006,7 @@ namespace CalneTo.Common
             // overwrites.
             RegistryKey lRegKey = Registry.CurrentUser.CreateSubKey(APP_KEY + "\\" + aSubKeyName);
             lRegKey.SetValue(aValueName, aValue);
+            lRegKey.Close();
         }
 
         /// <summary>
@@ -1027,7 +1028,9 @@ namespace CalneTo.Common
             {
                 WriteSetting(aSubKeyName, aValueName, aDefaultValue);
             }
-            return lRegKey.GetValue(aValueName);
+            lRegValue = lRegKey.GetValue(aValueName);
+            lRegKey.Close();
+            return lRegValue;
         }
 
         /// <summary>
@@ -1038,9 +1041,10 @@ namespace CalneTo.Common
         {
             RegistryKey lRegKey = Registry.CurrentUser.OpenSubKey(APP_KEY + "\\" + aSubKeyName);
 
-            lRegKey.GetValue(aValueName);
+            Object lRegValue = lRegKey.GetValue(aValueName);
+            lRegKey.Close();
 
-            return lRegKey.GetValue(aValueName);
+            return lRegValue;
 
         }
 
@@ -1054,6 +1058,7 @@ namespace CalneTo.Common
             else
             {
                 Object lRegValue = lRegKey.GetValue(aValueName);
+                lRegKey.Close();
                 if (lRegValue == null)
                 {
                     return false;
