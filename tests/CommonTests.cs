@@ -106,7 +106,7 @@ namespace CalneTo.Tests
         {
             var tModel = new MeasModel();
             tModel.ToolIdNo = "T-7";
-            Assert.False(tModel.HasUnsavedData);
+            Assert.True(tModel.HasUnsavedData);
             tModel.PlantName = "Plant";
             tModel.KilnNumber = "K2";
             tModel.MeasuredBy = "Anna";

@@ -107,6 +107,7 @@ namespace CalneTo.Common
                 if (mToolIdNo != value)
                 {
                     mToolIdNo = value;
+                    mHasUnsavedData = true;
                 }
             }
         }
