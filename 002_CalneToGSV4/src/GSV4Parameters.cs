@@ -254,11 +254,11 @@ namespace CalneTo.GSV4
                 aYSeries[i] = CorrespondingChannelSeries[i];
             }
 
-            // Getting initial offset (by half-amplitude)
-            ab1 = (CorrespondingChannelSeries.HighestValue - CorrespondingChannelSeries.LowestValue) / 2;
+            // Getting initial offset (by the middle of the range)
+            ab1 = (CorrespondingChannelSeries.HighestValue + CorrespondingChannelSeries.LowestValue) / 2;
 
-            // Getting initial amplitude... it's a small chance it's accurate, but hey, it helps fitting... 
-            ab2 = (CorrespondingChannelSeries.HighestValue - CorrespondingChannelSeries.LowestValue);
+            // Getting initial amplitude (by half the range)... it's a small chance it's accurate, but hey, it helps fitting... 
+            ab2 = (CorrespondingChannelSeries.HighestValue - CorrespondingChannelSeries.LowestValue) / 2;
 
             // Getting initial frequency...
             StartFrequency = StartFrequencyForFit(CorrespondingChannelSeries);
