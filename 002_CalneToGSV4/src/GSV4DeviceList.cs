@@ -80,6 +80,7 @@ namespace CalneTo.GSV4
                     if (this.mDiscoveredBTDevices.ContainsKey(e.Devices[i].Address) == false)
                     {
                         foundGSV4 = false;
+                        newDev = "";
                         e.Devices[i].GetName(e.Radio, ref newDev);
                         for (int k = 0; k < this.mKnownGSV4DeviceNames.Count; k++)
                         {
