@@ -12,8 +12,8 @@ namespace CalneTo.Common
         /// <summary>True if the model has changed since it was last saved</summary>
         protected bool mHasUnsavedData;
         /// <summary>
-        /// StreamFromFile checks for the literal 2, so raising this requires a matching read
-        /// branch.
+        /// StreamFromFile reads only this version's layout, so raising this requires a read branch
+        /// for the old version.
         /// </summary>
         private const int M_CURRENT_MEAS_MODEL_STREAM_VERSION = 2;
         private string mFilePath = "";
@@ -185,11 +185,10 @@ namespace CalneTo.Common
         /// <param name="aBinaryReader">Binary reader that is reading from file.</param>
         public virtual void StreamFromFile(BinaryReader aBinaryReader)
         {
-            int fileVersion = 0;
-            fileVersion = aBinaryReader.ReadInt32();
-            // Only version 2 is recognised; any other leading value is treated as older data
-            // holding just the remarks.
-            if (fileVersion == 2)
+            int fileVersion = aBinaryReader.ReadInt32();
+            // Only the current version is recognised; any other leading value is treated as older
+            // data holding just the remarks.
+            if (fileVersion == M_CURRENT_MEAS_MODEL_STREAM_VERSION)
             {
                 // Fields are assigned directly rather than through the properties, so loading
                 // never sets mHasUnsavedData.
