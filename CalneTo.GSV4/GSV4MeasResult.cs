@@ -36,13 +36,13 @@ namespace CalneTo.GSV4
         { 
             get 
             {
-                double overDegeTan, resultInRad;
+                double tangent, resultInRad;
                 if (NormalizedHorizontalValue >= 0)
                 {
                     if (NormalizedVerticalValue > 0)
                     {
-                        overDegeTan = NormalizedHorizontalValue / NormalizedVerticalValue;
-                        resultInRad = Math.Atan(overDegeTan);
+                        tangent = NormalizedHorizontalValue / NormalizedVerticalValue;
+                        resultInRad = Math.Atan(tangent);
                     }
                     else if (NormalizedVerticalValue == 0)
                     {
@@ -50,21 +50,21 @@ namespace CalneTo.GSV4
                     }
                     else
                     {
-                        overDegeTan = -NormalizedVerticalValue / NormalizedHorizontalValue;
-                        resultInRad = Math.PI / 2 + Math.Atan(overDegeTan);
+                        tangent = -NormalizedVerticalValue / NormalizedHorizontalValue;
+                        resultInRad = Math.PI / 2 + Math.Atan(tangent);
                     }
                 }
                 else
                 {
                     if (NormalizedVerticalValue < 0)
                     {
-                        overDegeTan = -NormalizedHorizontalValue / (-NormalizedVerticalValue);
-                        resultInRad = Math.PI + Math.Atan(overDegeTan);
+                        tangent = -NormalizedHorizontalValue / (-NormalizedVerticalValue);
+                        resultInRad = Math.PI + Math.Atan(tangent);
                     }
                     else
                     {
-                        overDegeTan = NormalizedVerticalValue / (-NormalizedHorizontalValue);
-                        resultInRad = 3 * Math.PI / 2 + Math.Atan(overDegeTan);
+                        tangent = NormalizedVerticalValue / (-NormalizedHorizontalValue);
+                        resultInRad = 3 * Math.PI / 2 + Math.Atan(tangent);
                     }
                 }
                 return resultInRad;
