@@ -242,16 +242,16 @@ namespace CalneTo.GSV4
                 CorrespondingChannelSeries.Add(aMeasSeries[i].RawValues[aChannelIndex]);
             }
 
-            double[] aXSeries = new double[aMeasSeries.Count];
-            double[] aYSeries = new double[aMeasSeries.Count];
+            double[] XSeries = new double[aMeasSeries.Count];
+            double[] YSeries = new double[aMeasSeries.Count];
 
             // Converting the SeriesOfDouble to arrays of double, which is needed before calling the fit functions
             for (i = 0; i < aMeasSeries.Count; i++)
             {
                 // X is the sample index, so b3 is in cycles per sample, the same unit that
                 // StartFrequencyForFit returns.
-                aXSeries[i] = i;
-                aYSeries[i] = CorrespondingChannelSeries[i];
+                XSeries[i] = i;
+                YSeries[i] = CorrespondingChannelSeries[i];
             }
 
             // Getting initial offset (by the middle of the range)
@@ -269,8 +269,8 @@ namespace CalneTo.GSV4
             // Sine function fitting...
             LeastSquareFitter FunctionFitter = new LeastSquareFitter();
 
-            FunctionFitter.XValues = aXSeries;
-            FunctionFitter.YValues = aYSeries;
+            FunctionFitter.XValues = XSeries;
+            FunctionFitter.YValues = YSeries;
             // The equation defines pi itself instead of relying on a built-in constant.
             FunctionFitter.Equation = "pi = 3.14159265; y = b1 + b2 * sin(b3 * (x+b4) * 2 * pi);";
             FunctionFitter.SetInitialValue("b1", ab1);
