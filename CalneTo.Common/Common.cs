@@ -472,8 +472,7 @@ namespace CalneTo.Common
         public void SetPolarCoordinates(double anAngleInDegrees, double aLength)
         {
             mX = System.Math.Cos(Angle.DegreesInRad(anAngleInDegrees)) * aLength;
-            mY = System.Math.Sin(Angle.DegreesInRad(anAngleInDegrees));
-            mY *= aLength;
+            mY = System.Math.Sin(Angle.DegreesInRad(anAngleInDegrees)) * aLength;
         }
         #endregion
 
